@@ -18,7 +18,7 @@ public static class Program
             if (!int.TryParse(words.FirstOrDefault() ?? "0", out var frames))
             {
                 // A button: LoadMainLevel, LoadMenu or ExitGame.
-                typeof(ManagerBehaviour).GetMethod(words[0]).Invoke(Object.FindObjectOfType<ManagerBehaviour>(), null);
+                typeof(ManagerBehaviour).GetMethod(words[0])?.Invoke(Object.FindObjectOfType<ManagerBehaviour>(), null);
             }
             else
             {

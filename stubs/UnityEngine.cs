@@ -1,4 +1,4 @@
-// A stand-in for the Unity engine, not the engine: what the scripts and a host call, on boxes.
+// A stand-in for the Unity engine, not the engine: only what the scripts use; colliders are boxes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
