@@ -123,12 +123,13 @@ public class GameTests
         player.levelGenerator.SpikeChance = 100;
         player.levelGenerator.GenerateNextPlatform();
         var spike = Platform(11).GetChild(0).GetChild(0);
-        player.transform.position = spike.position + new Vector3(0, 1.25f, 0);
+        var standing = spike.position + new Vector3(0, 1.25f, 0);
+        player.transform.position = standing;
         Run(1);
         var cameraPosition = camera.position;
         Run(10);
         Assert.True(player.Dead);
-        Assert.Equal(spike.position + new Vector3(0, 1.25f, 0), player.transform.position);
+        Assert.Equal(standing, player.transform.position);
         Assert.Equal(cameraPosition, camera.position);
         Assert.Equal("00:09", player.Ui_Time.text);
         Assert.Equal(11, spike.gameObject.layer);
