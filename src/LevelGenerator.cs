@@ -1,13 +1,4 @@
-using System;
-using Random = UnityEngine.Random;
-using Transform = UnityEngine.Transform;
-using Vector3 = UnityEngine.Vector3;
-using Quaternion = UnityEngine.Quaternion;
-using Collider = UnityEngine.Collider;
-using LayerMask = UnityEngine.LayerMask;
-using GameObject = UnityEngine.GameObject;
-using MonoBehaviour = UnityEngine.MonoBehaviour;
-using Physics = UnityEngine.Physics;
+using UnityEngine;
 
 public class LevelGenerator : MonoBehaviour
 {
