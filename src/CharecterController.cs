@@ -208,13 +208,13 @@ public class CharecterController : MonoBehaviour
         Dead = true;
         _rigidbody.isKinematic = true;
         GameOverPanel.gameObject.SetActive(true);
-        LookingGlass.gameObject.SetActive(false);
+        LookingGlass.SetActive(false);
 
         float individualRunTime = Time.time - _startTime;
 
         // Height is divided by the fourth root of run time, e.g. platform 20 after 16 s gives 20 *
         // 100 / 2 = 1000. A run time of zero would divide by zero.
-        int score = Mathf.FloorToInt((float)PlayerScore * 100f / (float)System.Math.Pow(individualRunTime, 0.25f));
+        int score = Mathf.FloorToInt(PlayerScore * 100f / (float)System.Math.Pow(individualRunTime, 0.25f));
 
         WalkDust.Stop();
         Ui_FinalScore.SetText("Score: " + score);
