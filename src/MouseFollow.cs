@@ -7,7 +7,6 @@ public class MouseFollow : MonoBehaviour
     {
         var ray = Camera.main.ScreenPointToRay(Input.mousePosition);
         // Places the object 11 units along the ray from the camera through the mouse.
-        var pos = ray.GetPoint(11f);
-        transform.position = pos;
+        transform.position = ray.GetPoint(11f);
     }
 }
