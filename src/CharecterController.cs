@@ -168,13 +168,13 @@ public class CharecterController : MonoBehaviour
         {
             LevelPlatform platform = other.gameObject.GetComponent<LevelPlatform>();
             platform.Show();
-            Vector3 normal = -transform.up;
+            Vector3 down = -transform.up;
             foreach (var contact in other.contacts)
             {
-                Vector3 otherToMe = contact.point - transform.position;
+                Vector3 toContact = contact.point - transform.position;
                 // Only contacts mostly below the player count as landing; side or head hits give
                 // no sound or score.
-                if (Vector3.Dot(normal, otherToMe) > 0.5f)
+                if (Vector3.Dot(down, toContact) > 0.5f)
                 {
                     LandSound.Play();
                     // The score only rises, so dropping back to a lower platform never reduces it.
